@@ -22,7 +22,7 @@ public sealed class Game
 
     public void RunTo(double time)
     {
-        for (; Now < time - 1e-9; Now += 1 / 60.0) Tree.Step(1 / 60.0);
+        while (Now < time - 1e-9) { Now += 1 / 60.0; Tree.Step(1 / 60.0); }
     }
 
     // Runs frames until the condition holds, giving requests to the server time to be answered.

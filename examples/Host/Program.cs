@@ -176,13 +176,13 @@ T Add<T>(T node) where T : Node
 
 void RunTo(double time)
 {
-    for (; now < time - 1e-9; now += 1 / 60.0) tree.Step(1 / 60.0);
+    while (now < time - 1e-9) { now += 1 / 60.0; tree.Step(1 / 60.0); }
 }
 
 // Runs frames for a second and a half, long enough for the screen's requests to be answered, then prints it.
 void Settle()
 {
-    for (var i = 0; i < 150; i++) { tree.Step(1 / 60.0); Thread.Sleep(10); }
+    for (var i = 0; i < 150; i++) { now += 1 / 60.0; tree.Step(1 / 60.0); Thread.Sleep(10); }
     Console.WriteLine($"screen: {app.Screen}, focus: {tree.Root.GuiGetFocusOwner()?.Name}");
     Show(tree.Root);
 }

@@ -15,7 +15,7 @@ public static class AudioService
             Name = sample.ToString(),
             Stream = GD.Load<AudioStream>($"res://assets/gh3/sfx/{sample}.wav"),
         };
-        App.Instance.AddChild(player, true);
+        App.Instance.AddChild(player);
         player.Finished += player.QueueFree;
         player.Play();
     }
