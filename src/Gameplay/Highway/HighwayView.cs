@@ -24,7 +24,7 @@ public sealed partial class HighwayView : Node2D
     public List<Beatline> Beatlines { get; }
     public double VisualTime { get; private set; }
     // Seconds a line takes from the horizon to the playline.
-    public double TravelTime { get; set; } = 2.0;
+    public double TravelTime { get; } = 2.0;
 
     public override void _Ready()
     {
