@@ -14,18 +14,18 @@ public class HudTests
     public void SongIntroCreditsAnOriginalAndACoverThenFadesAndFrees()
     {
         var hud = _game.Add(new HudPopups());
-        hud.ShowSongIntro(new SongEntry("Cherry Bomb", "The Runaways", "1976"));
+        hud.ShowSongIntro(new SongEntry("Neon Tide", "Voltline", "1976"));
         _game.RunTo(0.35);
-        Assert.Equal(["CHERRY BOMB", "BY", "THE RUNAWAYS (1976)"], _game.Texts());
+        Assert.Equal(["NEON TIDE", "BY", "VOLTLINE (1976)"], _game.Texts());
         Assert.All(Labels(hud), l => Assert.InRange(l.Modulate.A, 0.4f, 0.6f));
         _game.RunTo(1);
         Assert.All(Labels(hud), l => Assert.Equal(1f, l.Modulate.A));
         _game.RunTo(3.8);
         Assert.Empty(Labels(hud));
 
-        hud.ShowSongIntro(new SongEntry("Barracuda", "Heart", "", isMaster: false, coverArtist: "The Band"));
+        hud.ShowSongIntro(new SongEntry("Iron Halo", "Ashgrove", "", isMaster: false, coverArtist: "The Band"));
         _game.RunTo(4.5);
-        Assert.Equal(["BARRACUDA", "AS MADE FAMOUS BY", "HEART", "COVERED BY", "THE BAND"], _game.Texts());
+        Assert.Equal(["IRON HALO", "AS MADE FAMOUS BY", "ASHGROVE", "COVERED BY", "THE BAND"], _game.Texts());
     }
 
     [Fact]

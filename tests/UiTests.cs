@@ -17,13 +17,13 @@ public class UiTests
     public void SetlistRowShowsTheSongItsBestAndItsRating()
     {
         var list = _game.Add(new VBoxContainer());
-        var row = new SetlistSongRow(new SongEntry("Cherry Bomb", "The Runaways", "1976"));
+        var row = new SetlistSongRow(new SongEntry("Neon Tide", "Voltline", "1976"));
         list.AddChild(row);
         row.SetBest(4, 123456, true);
         row.Fill();
         row.SetRating(new DifficultyRating(3, Difficulty.Hard));
         _game.RunTo(0.1);
-        Assert.Equal(["Cherry Bomb", "THE RUNAWAYS (1976)", "123,456"], _game.Texts());
+        Assert.Equal(["Neon Tide", "VOLTLINE (1976)", "123,456"], _game.Texts());
         var stars = row.GetNode<Control>("Content/Best/Stars").GetChild(0).GetChildren().Cast<TextureRect>();
         Assert.Equal(4, stars.Count(s => s.Texture.ResourcePath.EndsWith("Setlist_Goldstar.png")));
         Assert.Equal(["HARD", "★★★"], row.DrawCalls.Select(d => d.Text));

@@ -21,8 +21,8 @@ var app = new App { Name = "App" };
 tree.Root.AddChild(app);
 double now = 0;
 var part = args.FirstOrDefault() ?? "";
-var original = new SongEntry("Cherry Bomb", "The Runaways", "1976");
-var cover = new SongEntry("Barracuda", "Heart", "1977", isMaster: false, coverArtist: "Altalor Band");
+var original = new SongEntry("Neon Tide", "Voltline", "1976");
+var cover = new SongEntry("Iron Halo", "Ashgrove", "1977", isMaster: false, coverArtist: "The Kestrels");
 
 switch (part)
 {

@@ -2,7 +2,7 @@ using Godot;
 
 namespace Altalor.Ui.Common;
 
-public enum PromptButton { Green, Red, Yellow, Blue, Orange, StrumBar }
+public enum PromptButton { Red, StrumBar }
 
 // The row of controller prompts along the bottom of a screen: a button icon and what it does.
 public sealed partial class PromptBar : HBoxContainer
