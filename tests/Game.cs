@@ -22,7 +22,13 @@ public sealed class Game
 
     public void RunTo(double time)
     {
-        while (Now < time - 1e-9) { Now += 1 / 60.0; Tree.Step(1 / 60.0); }
+        while (Now < time - 1e-9) Frame();
+    }
+
+    private void Frame()
+    {
+        Now += 1 / 60.0;
+        Tree.Step(1 / 60.0);
     }
 
     // Runs frames until the condition holds, giving requests to the server time to be answered.
@@ -30,7 +36,7 @@ public sealed class Game
     {
         for (var i = 0; i < 500 && !condition(); i++)
         {
-            Tree.Step(1 / 60.0);
+            Frame();
             Thread.Sleep(10);
         }
         Assert.True(condition());

@@ -54,13 +54,20 @@ public class HudTests
         double? cleared = null;
         sequence.HighwayCleared += () => cleared = _game.Now;
         var sounds = new Dictionary<Node, (double, string)>();
-        void Listen() { foreach (var p in _game.App.GetChildren().OfType<AudioStreamPlayer>()) sounds.TryAdd(p, (Math.Round(_game.Now * 2) / 2, p.Stream.ResourcePath.Split('/')[^1])); }
+        // Steps a frame at a time, noting each sound player when it appears, at its nearest half second.
+        void PlayTo(double time)
+        {
+            for (; _game.Now < time; _game.RunTo(_game.Now + 1 / 60.0))
+                foreach (var p in _game.App.GetChildren().OfType<AudioStreamPlayer>())
+                    sounds.TryAdd(p, (Math.Round(_game.Now * 2) / 2, p.Stream!.ResourcePath.Split('/')[^1]));
+        }
         var task = sequence.PlayAsync(GD.Load<SpriteFrames>(YouRockSequence.FlamesPath), "YOU ROCK");
         Assert.Contains(Game.All(sequence), n => n is AnimatedSprite2D);
-        for (var frame = 0; frame < 500; frame++) { Listen(); _game.RunTo(_game.Now + 1 / 60.0); if (frame == 125) {
-            Assert.Equal(0.5, cleared!.Value, 1);
-            Assert.Equal(8, Game.All(sequence).OfType<Label>().Count());
-            Assert.DoesNotContain(Game.All(sequence), n => n is AnimatedSprite2D); } }
+        PlayTo(2.1);
+        Assert.Equal(0.5, cleared!.Value, 1);
+        Assert.Equal(8, Game.All(sequence).OfType<Label>().Count());
+        Assert.DoesNotContain(Game.All(sequence), n => n is AnimatedSprite2D);
+        PlayTo(8.4);
         Assert.DoesNotContain(Game.All(sequence), n => n is Label);
         Assert.Equal([(0, "VictoryExplosion.wav"), (0.5, "VictoryCrowdCheer.wav"), (2, "VictoryCrowdCheer.wav"),
             (2, "VictoryJiggle.wav"), (8, "VictoryLetterInto.wav")], sounds.Values);
