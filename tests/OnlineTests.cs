@@ -51,6 +51,7 @@ public sealed class OnlineTests : IAsyncLifetime
         Assert.Equal("ShowMore", Focus.Name);
         _game.Press("ui_accept");
         _game.Until(() => Game.All(_game.Tree.Root).OfType<PlayRowItem>().Count() == 11);
+        Assert.IsType<PlayRowItem>(Focus);
         _game.Press("ui_cancel");
         _game.RunTo(_game.Now + 0.1);
         Assert.Equal("main_menu", _game.App.Screen);

@@ -103,6 +103,7 @@ public class Node : GodotObject
 
 	public NodePath GetPath() { var s = ""; for (var n = this; n != null; n = n.P) s = "/" + n.Name + s; return s; }
 	public void QueueFree() => SceneTree.Current.Q.Add(this);
+	public bool IsQueuedForDeletion() => SceneTree.Current.Q.Contains(this);
 	public SceneTree GetTree() => SceneTree.Current;
 	public Viewport GetViewport() => SceneTree.Current.Root;
 	public Tween CreateTween() { var t = new Tween { B = this }; SceneTree.Current.Tw.Add(t); return t; }

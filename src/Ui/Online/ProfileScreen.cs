@@ -85,6 +85,8 @@ public sealed partial class ProfileScreen : OnlineScreen
 
         if (!result.Ok)
         {
+            // A failed reload comes after the first load hid the label.
+            _status.Visible = true;
             _status.Text = Tr(result.Failure == OnlineFailure.Unreachable
                 ? "online.error.unreachable" : "online.leaderboard.no_results");
             return;
@@ -191,9 +193,9 @@ public sealed partial class ProfileScreen : OnlineScreen
             focusable[i].FocusNeighborTop = focusable[(i + focusable.Count - 1) % focusable.Count].GetPath();
             focusable[i].FocusNeighborBottom = focusable[(i + 1) % focusable.Count].GetPath();
         }
-        // Focus is only taken when nothing holds it, so a reload never steals focus that is
-        // already set.
-        if (focusable.Count > 0 && GetViewport().GuiGetFocusOwner() is null)
+        // Focus is only taken when nothing holds it or its holder is being freed (the old rows after a
+        // reload), so a reload never steals focus that is set elsewhere.
+        if (focusable.Count > 0 && (GetViewport().GuiGetFocusOwner() is not { } owner || owner.IsQueuedForDeletion()))
             focusable[0].GrabFocus();
     }
 
