@@ -9,20 +9,20 @@ public sealed partial class SidebarLayer : HighwayLayer
 
     public override void _Draw()
     {
-        // The strips run from Layout.TopY (held in playline) down to a quarter of the lane height
-        // past Layout.Playline.
+        // The strips run from Layout.TopY down to a quarter of the lane height past
+        // Layout.Playline.
         float bottom = Layout.Playline + Layout.Height * 0.25f;
-        float playline = Layout.TopY;
+        float top = Layout.TopY;
         float width = Skin.Sidebar.GetWidth() * Layout.SidebarScale.X;
-        var (syL, syR) = Layout.EdgesAtY(playline);
-        var (byL, byR) = Layout.EdgesAtY(bottom);
+        var (topLeft, topRight) = Layout.EdgesAtY(top);
+        var (bottomLeft, bottomRight) = Layout.EdgesAtY(bottom);
         var invisible = new Color(1f, 1f, 1f, 0f);
         var opaque = Colors.White;
         // The left strip's negative width mirrors it. Each strip sits SidebarXOffset outside its
         // lane edge.
-        DrawFaded(new Vector2(syL - Layout.SidebarXOffset, playline), new Vector2(byL - Layout.SidebarXOffset, bottom),
+        DrawFaded(new Vector2(topLeft - Layout.SidebarXOffset, top), new Vector2(bottomLeft - Layout.SidebarXOffset, bottom),
             -width, invisible, opaque);
-        DrawFaded(new Vector2(syR + Layout.SidebarXOffset, playline), new Vector2(byR + Layout.SidebarXOffset, bottom),
+        DrawFaded(new Vector2(topRight + Layout.SidebarXOffset, top), new Vector2(bottomRight + Layout.SidebarXOffset, bottom),
             width, invisible, opaque);
     }
 
