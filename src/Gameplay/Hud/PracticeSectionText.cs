@@ -53,12 +53,12 @@ public sealed partial class PracticeSectionText : Label
             return;
         }
         double time = _session.Runner.SongTime;
-        PracticeSettings P = _session.Practice;
+        PracticeSettings practice = _session.Practice;
         int section = SectionAt(time);
 
         if (!_started)
         {
-            if (time > (double)P.StartTime)
+            if (time > practice.StartTime)
             {
                 _started = true;
                 // Recording the section here stops the first frame after the start from
@@ -70,7 +70,7 @@ public sealed partial class PracticeSectionText : Label
             return;
         }
         // Checked before section changes, so no cross-fade starts after the range ends.
-        if (time > (double)P.EndTime)
+        if (time > practice.EndTime)
         {
             _ended = true;
             Fade(0f);

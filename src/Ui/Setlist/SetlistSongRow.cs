@@ -233,7 +233,7 @@ public sealed partial class SetlistSongRow : MenuItem
     {
         // Once filled, the title sits inside the content tree and is freed with it. Before that it
         // is freed here by hand.
-        if ((long)what == NotificationPredelete && !_filled)
+        if (what == NotificationPredelete && !_filled)
         {
             _title?.Free();
         }
