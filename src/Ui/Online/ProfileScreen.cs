@@ -47,7 +47,7 @@ public sealed partial class ProfileScreen : OnlineScreen
 
         _side = new Control { Name = "Side", MouseFilter = Control.MouseFilterEnum.Ignore };
         Stage.AddChild(_side);
-        Gh3Layout.Place(_side, new Vector2(40, 40), new Vector2(318, 600));
+        Gh3Layout.Place(_side, new Vector2(SideLeft, 40), new Vector2(SideWidth, 600));
 
         _scroll = new ScrollContainer
         {
@@ -57,9 +57,9 @@ public sealed partial class ProfileScreen : OnlineScreen
             FollowFocus = true,
         };
         Stage.AddChild(_scroll);
-        Gh3Layout.Place(_scroll, new Vector2(396, 96), new Vector2(848, 550));
+        Gh3Layout.Place(_scroll, new Vector2(ListLeft, ListTop), new Vector2(ListWidth, ListBottom - ListTop));
 
-        _list = new Control { Name = "List", CustomMinimumSize = new Vector2(848, 0) };
+        _list = new Control { Name = "List", CustomMinimumSize = new Vector2(ListWidth, 0) };
         _scroll.AddChild(_list);
 
         Prompts.SetPrompts((PromptButton.StrumBar, "prompt.up_down"), (PromptButton.Red, "prompt.back"));
@@ -105,7 +105,7 @@ public sealed partial class ProfileScreen : OnlineScreen
 
         // Half of the 318-wide side panel; the 136-wide avatar starts at cx - 68 to sit centred on
         // it.
-        const float cx = 159;
+        const float cx = SideWidth / 2;
         var avatar = new TextureRect
         {
             Name = "Avatar",
@@ -157,12 +157,11 @@ public sealed partial class ProfileScreen : OnlineScreen
     private void FillList()
     {
         foreach (var child in _list.GetChildren()) child.QueueFree();
-        var p = _profile;
         var focusable = new List<MenuItem>();
         float y = 0;
 
-        y = Section(Tr("online.profile.top_plays"), p.TopPlays, y, weighted: true, "online.profile.no_top_plays", focusable);
-        if (p.MoreTopPlays)
+        y = Section(Tr("online.profile.top_plays"), _profile.TopPlays, y, weighted: true, "online.profile.no_top_plays", focusable);
+        if (_profile.MoreTopPlays)
         {
             var more = new MenuItem
             {
@@ -181,11 +180,11 @@ public sealed partial class ProfileScreen : OnlineScreen
         }
 
         y += 20;
-        y = Section(Tr("online.profile.recent_plays"), p.RecentPlays, y, weighted: false, "online.profile.no_recent_plays", focusable);
+        y = Section(Tr("online.profile.recent_plays"), _profile.RecentPlays, y, weighted: false, "online.profile.no_recent_plays", focusable);
 
         // The scroll container sizes its range from this height, so the summed y must cover every
         // row.
-        _list.CustomMinimumSize = new Vector2(848, y);
+        _list.CustomMinimumSize = new Vector2(ListWidth, y);
         for (var i = 0; i < focusable.Count; i++)
         {
             // Count is added before subtracting so the index stays non-negative at i = 0; focus
@@ -218,7 +217,7 @@ public sealed partial class ProfileScreen : OnlineScreen
             // the count so far.
             var row = new PlayRowItem(play, focusable.Count, weighted);
             _list.AddChild(row);
-            Gh3Layout.Place(row, new Vector2(0, y), new Vector2(848, 74));
+            Gh3Layout.Place(row, new Vector2(0, y), new Vector2(ListWidth, 74));
             focusable.Add(row);
             y += 74f;
         }
