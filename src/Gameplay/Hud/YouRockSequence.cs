@@ -69,7 +69,7 @@ public sealed partial class YouRockSequence : CanvasLayer
         await Delay(CrowdCheerTime - HighwayClearTime);
         AudioService.Play(SfxSample.VictoryCrowdCheer);
         AudioService.Play(SfxSample.VictoryJiggle);
-        await Delay(ExplodeTime);
+        await Delay(JiggleTime - CrowdCheerTime);
         _letters.Explode(ExplodeTime);
         // Elapsed time is 3 s here, so 8 - 3 = 5 s lands on TransitionTime.
         await Delay(TransitionTime - JiggleTime);
